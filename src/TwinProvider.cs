@@ -1,9 +1,9 @@
 using Prometheus.Transports.Data.Interface;
 using Prometheus.Transports.Data.Model;
-using Smiledealer.Core.Services.Financial;
-using Smiledealer.Core.Services.Vehicles;
-using SmileDealer.Utility.Const;
-using SmileDealer.Utility.model;
+using Zalrador.Core.Services.Financial;
+using Zalrador.Core.Services.Vehicles;
+using ZalraDor.Utility.Const;
+using ZalraDor.Utility.model;
 using System.Collections.Generic;
 
 namespace Prometheus.Transports.Provider.Provider
