@@ -43,8 +43,7 @@ namespace Prometheus.Transports.Provider.Provider
         private readonly bool defaultSmallDto;
 
         /// <summary>
-        /// Key of the full vehicle list and prefix of every hashed key built by GetHash, so each
-        /// dealer's keys are distinct.
+        /// Prefix of every hashed key built by GetHash, so each dealer's keys are distinct.
         /// </summary>
         private string KEYCACHE;
         /// <summary>
@@ -53,9 +52,14 @@ namespace Prometheus.Transports.Provider.Provider
         /// </summary>
         private string KEYCACHE_Keys;
         /// <summary>
-        /// Shared by every instance; GetHash replaces it with a fresh instance when hashing throws.
+        /// Held while a key list is read and changed, so stores and clears don't overlap.
         /// </summary>
-        private static SHA256 _sha256 = SHA256.Create();
+        private static readonly object _keysLock = new object();
+        /// <summary>
+        /// One per thread, as an SHA256 instance is not thread-safe; GetHash replaces the thread's
+        /// instance with a fresh one when hashing throws.
+        /// </summary>
+        private static System.Threading.ThreadLocal<SHA256> _sha256 = new System.Threading.ThreadLocal<SHA256>(SHA256.Create);
 
         public TwinCacheProvider(TwinCacheProviderOptions options, IMemoryCache memoryCache, FiltersDTO filtersDefault = null)
         {
@@ -66,7 +70,7 @@ namespace Prometheus.Transports.Provider.Provider
             _cache = memoryCache;
             // For example, dealer 42 gives "AllVehicles_42".
             KEYCACHE = $"AllVehicles_{CodConc}";
-            KEYCACHE_Keys += "_keys";
+            KEYCACHE_Keys = KEYCACHE + "_keys";
         }
 
         public string FiltersParametersToString(FiltersDTO filters, bool onlyForH1Tags = false, VehiclesType? vehiclesType = null)
@@ -84,10 +88,9 @@ namespace Prometheus.Transports.Provider.Provider
         }
         public System.Collections.Generic.List<Transport> GetAllVehicles(bool includeNewVehicles = true, bool includeAllAccessories = false, bool filterStockWithDealerPolicies = false, bool onlyMotorCycles = false, bool? smallDto = null)
         {
+            string KEYCACHE_METHOD = GetHash(nameof(GetAllVehicles), includeNewVehicles, includeAllAccessories, filterStockWithDealerPolicies, onlyMotorCycles, smallDto);
             System.Collections.Generic.List<Transport> data = null;
-            // The key is fixed per dealer, so the first call's arguments decide what later calls
-            // get back until the cache is cleared.
-            if (!_cache.TryGetValue(KEYCACHE, out data))
+            if (!_cache.TryGetValue(KEYCACHE_METHOD, out data))
             {
 
                 var postmodel = _transportProvider.GetAllVehicles(new GetAllVehiclesModel()
@@ -102,7 +105,7 @@ namespace Prometheus.Transports.Provider.Provider
                 });
                 CheckPostModel(postmodel);
                 data = postmodel.transportList;
-                SetCache(KEYCACHE, data);
+                SetCache(KEYCACHE_METHOD, data);
             }
             return data;
 
@@ -335,18 +338,21 @@ namespace Prometheus.Transports.Provider.Provider
         public bool ClearVehiclesCache()
         {
             _cache.Remove(KEYCACHE);
-            // The key list may be missing if nothing was cached yet or it was evicted; then only
-            // the main entry is removed.
-            _cache.TryGetValue(KEYCACHE_Keys, out System.Collections.Generic.List<string> keys);
-            if (keys != null)
+            // The key list may be missing if nothing was cached yet or it was evicted; then no
+            // entry is removed.
+            lock (_keysLock)
             {
-                foreach (string key in keys)
+                _cache.TryGetValue(KEYCACHE_Keys, out System.Collections.Generic.List<string> keys);
+                if (keys != null)
                 {
-                    _cache.Remove(key);
+                    foreach (string key in keys)
+                    {
+                        _cache.Remove(key);
+                    }
                 }
+                // Removed last so that keys stored after this point start a new list.
+                _cache.Remove(KEYCACHE_Keys);
             }
-            // Removed last so that keys stored after this point start a new list.
-            _cache.Remove(KEYCACHE_Keys);
 
             var postmodel = _transportProvider.ClearVehiclesCacheV2(new CodConcModel()
             {
@@ -387,7 +393,7 @@ namespace Prometheus.Transports.Provider.Provider
                 // Arguments are serialized positionally, so reordering them in a call changes
                 // every key that method produces.
                 str = Newtonsoft.Json.JsonConvert.SerializeObject(input);
-                var hash = _sha256.ComputeHash(Encoding.ASCII.GetBytes(str));
+                var hash = _sha256.Value.ComputeHash(Encoding.UTF8.GetBytes(str));
                 var hh = System.BitConverter.ToString(hash);
                 sb.Append(hh);
             }
@@ -395,11 +401,10 @@ namespace Prometheus.Transports.Provider.Provider
             {
                 try
                 {
-                    // Retries once with a new SHA256 instance; the new one replaces the shared
-                    // field for all instances.
-                    _sha256 = SHA256.Create();
+                    // Retries once with a new SHA256 instance, which replaces this thread's one.
+                    _sha256.Value = SHA256.Create();
                     str = Newtonsoft.Json.JsonConvert.SerializeObject(input);
-                    var hash = _sha256.ComputeHash(Encoding.ASCII.GetBytes(str));
+                    var hash = _sha256.Value.ComputeHash(Encoding.UTF8.GetBytes(str));
                     var hh = System.BitConverter.ToString(hash);
                     sb.Append(hh);
                 }
@@ -436,14 +441,16 @@ namespace Prometheus.Transports.Provider.Provider
         }
         private void AddCacheKeys(string key)
         {
-            // The list is read, changed and stored back as one object; concurrent calls can each
-            // read the old list and overwrite one another's additions.
-            if (_cache.TryGetValue(KEYCACHE_Keys, out System.Collections.Generic.List<string> keys) == false)
-                keys = new System.Collections.Generic.List<string>();
-            // Avoids duplicates when the same key is stored again after eviction.
-            if (keys.Contains(key) == false)
-                keys.Add(key);
-            _cache.Set(KEYCACHE_Keys, keys);
+            // The list is read, changed and stored back as one object, under the lock.
+            lock (_keysLock)
+            {
+                if (_cache.TryGetValue(KEYCACHE_Keys, out System.Collections.Generic.List<string> keys) == false)
+                    keys = new System.Collections.Generic.List<string>();
+                // Avoids duplicates when the same key is stored again after eviction.
+                if (keys.Contains(key) == false)
+                    keys.Add(key);
+                _cache.Set(KEYCACHE_Keys, keys);
+            }
         }
     }
 }

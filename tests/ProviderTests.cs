@@ -8,6 +8,7 @@ using TransportService;
 using ZalraDor.Utility.model;
 using System;
 using System.Linq;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace Prometheus.Transports.Provider.Tests
@@ -64,6 +65,7 @@ namespace Prometheus.Transports.Provider.Tests
         {
             var service = Service(provider, new FiltersDTO() { maxPrice = 18000 }, codConc: 7);
             Assert.Equal(new long[] { 701, 703 }, service.GetAllVehicles().Select(transport => transport.uid));
+            Assert.NotSame(service.GetAllVehicles(), service.GetAllVehicles(onlyMotorCycles: true));
         }
 
         [Theory, MemberData(nameof(Providers))]
@@ -139,6 +141,7 @@ namespace Prometheus.Transports.Provider.Tests
             var service = Service(nameof(TwinCacheProvider));
             var ford = service.GetStockFilteredDTO(new FiltersDTO() { brand = "ford" });
             Assert.Same(ford, service.GetStockFilteredDTO(new FiltersDTO() { brand = "ford" }));
+            Parallel.For(0, 20000, i => Assert.Same(ford, service.GetStockFilteredDTO(new FiltersDTO() { brand = "ford" })));
             Assert.Equal(new long[] { 4201, 4202 }, service.GetStockFilteredDTO(new FiltersDTO() { brand = "fiat" }).Select(transport => transport.uid));
             service.ClearVehiclesCache();
             var fetched = service.GetStockFilteredDTO(new FiltersDTO() { brand = "ford" });
