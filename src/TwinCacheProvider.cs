@@ -387,15 +387,14 @@ namespace Prometheus.Transports.Provider.Provider
             sb.Append("_");
             sb.Append(methodName);
             sb.Append("_");
-            string str = "";
+            string json = "";
             try
             {
                 // Arguments are serialized positionally, so reordering them in a call changes
                 // every key that method produces.
-                str = Newtonsoft.Json.JsonConvert.SerializeObject(input);
-                var hash = _sha256.Value.ComputeHash(Encoding.UTF8.GetBytes(str));
-                var hh = System.BitConverter.ToString(hash);
-                sb.Append(hh);
+                json = Newtonsoft.Json.JsonConvert.SerializeObject(input);
+                var hash = _sha256.Value.ComputeHash(Encoding.UTF8.GetBytes(json));
+                sb.Append(System.BitConverter.ToString(hash));
             }
             catch (Exception)
             {
@@ -403,10 +402,9 @@ namespace Prometheus.Transports.Provider.Provider
                 {
                     // Retries once with a new SHA256 instance, which replaces this thread's one.
                     _sha256.Value = SHA256.Create();
-                    str = Newtonsoft.Json.JsonConvert.SerializeObject(input);
-                    var hash = _sha256.Value.ComputeHash(Encoding.UTF8.GetBytes(str));
-                    var hh = System.BitConverter.ToString(hash);
-                    sb.Append(hh);
+                    json = Newtonsoft.Json.JsonConvert.SerializeObject(input);
+                    var hash = _sha256.Value.ComputeHash(Encoding.UTF8.GetBytes(json));
+                    sb.Append(System.BitConverter.ToString(hash));
                 }
                 catch (Exception ex2)
                 {
